@@ -1,0 +1,7 @@
+/// <summary>
+/// Holds the game's sound-effect volume, which AdaptiveSfxVolume sets.
+/// </summary>
+public class AudioManager
+{
+    public float sfxVolume;
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Base of the project's serialized assets.
+/// </summary>
+public abstract class PersistentScriptableObject : ScriptableObject
+{
+}
