@@ -80,8 +80,7 @@ namespace UnityEngine
         public static float Tan(float f) => MathF.Tan(f);
         public static float Pow(float f, float p) => MathF.Pow(f, p);
         public static float Log10(float f) => MathF.Log10(f);
-        // Math.Round rounds halves to even, as the engine does.
-        public static int RoundToInt(float f) => (int) Math.Round(f);
+        public static int FloorToInt(float f) => (int) Math.Floor(f);
     }
 }
 

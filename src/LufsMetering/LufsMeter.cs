@@ -39,9 +39,10 @@ namespace LufsMetering
             var absoluteThreshold = -70f; // gamma_a
             var rmsStepping = 0.1f;
             var rmsWindow = 0.25f;
-            // Blocks of 0.4 s advance by 0.1 s. For 10 s at 48000 Hz: (10 - 0.4) / 0.1 + 1 = 97
-            // blocks. Clips shorter than one block give zero or a negative count.
-            var numBlocks = Mathf.RoundToInt((((float)numFrames / rate - blockTime) / rmsStepping + 1));
+            // Blocks of 0.4 s advance by 0.1 s, and only blocks that end within the clip count.
+            // For 10 s at 48000 Hz: (10 - 0.4) / 0.1 + 1 = 97 blocks. Clips shorter than one block
+            // give zero or a negative count.
+            var numBlocks = Mathf.FloorToInt((((float)numFrames / rate - blockTime) / rmsStepping + 1));
             var jobHandles = new JobHandle[numChannels];
 
             var sampleInterleavedData = new NativeArray<float>(interleavedData, Allocator.TempJob);
