@@ -28,12 +28,12 @@ var samples = new List<float>();
 AudioClip clip;
 using (var reader = new WaveFileReader(args[0])) {
     ISampleProvider provider = reader.ToSampleProvider();
-    var chunk = new float[4096];
+    int channels = provider.WaveFormat.Channels;
+    var chunk = new float[1024 * channels];
     int read;
     while ((read = provider.Read(chunk)) > 0) {
         samples.AddRange(chunk.AsSpan(0, read));
     }
-    int channels = provider.WaveFormat.Channels;
     clip = AudioClip.Create(Path.GetFileNameWithoutExtension(args[0]), samples.Count / channels, channels, provider.WaveFormat.SampleRate, false);
     clip.SetData(samples.ToArray(), 0);
 }

@@ -1,12 +1,14 @@
 /*
  * Drives the sound-effect volume from the loudness of the audio passing through this component's
  * filter. Unity's audio thread calls OnAudioFilterRead, which writes samples into a rolling window
- * and, at regular intervals, stores a clamped loudness reading in a short history. On the main
- * thread, Update averages that history and sets the audio manager's sfxVolume to the average plus
- * a fixed 10 plus the user's offset. Start applies the plain offset and turns the component off
- * when the adaptive setting is off, and OnDisable puts the plain offset back.
+ * and, at regular intervals, queues a copy of it. On the main thread, where the meter's jobs may be
+ * scheduled, Update stores a clamped loudness reading of each queued window in a short history,
+ * averages that history and sets the audio manager's sfxVolume to the average plus a fixed 10 plus
+ * the user's offset. Start applies the plain offset and turns the component off when the adaptive
+ * setting is off, and OnDisable puts the plain offset back.
  */
 using System;
+using System.Collections.Concurrent;
 using UnityEngine;
 using Zenject;
 
@@ -51,6 +53,11 @@ public class AdaptiveSfxVolume : MonoBehaviour
     /// does nothing while it is null.
     /// </summary>
     private MomentaryLoudnessBuffer _buffer;
+    private int _channels;
+    /// <summary>
+    /// Windows copied on the audio thread, waiting for Update to measure them.
+    /// </summary>
+    private readonly ConcurrentQueue<float[]> _pendingWindows = new ConcurrentQueue<float[]>();
 
     protected void Start()
     {
@@ -73,6 +80,7 @@ public class AdaptiveSfxVolume : MonoBehaviour
     private void OnAudioFilterRead(float[] data, int channels)
     {
         if (_buffer == null) {
+            _channels = channels;
             _buffer = new MomentaryLoudnessBuffer(channels, _initData.frequency, 0.4f, kReadingsPerBuffer); // 400ms duration window, read 4 times per window
         }
 
@@ -81,8 +89,7 @@ public class AdaptiveSfxVolume : MonoBehaviour
         for (int i = 0; i < data.Length; i++) {
             _buffer.AddSample(data[i]);
             if (_buffer.isNextReadingIntervalReady) {
-                // clamp value at _minThreshold to get (hopefully) decent boost curvature
-                _loudnessHistory.Add(Math.Max(_minThreshold, _lufsMeter.MomentaryLoudness(_buffer.buffer, channels, _initData.frequency)));
+                _pendingWindows.Enqueue((float[]) _buffer.buffer.Clone());
             }
         }
     }
@@ -94,6 +101,10 @@ public class AdaptiveSfxVolume : MonoBehaviour
             return;
         }
 
+        while (_pendingWindows.TryDequeue(out float[] window)) {
+            // clamp value at _minThreshold to get (hopefully) decent boost curvature
+            _loudnessHistory.Add(Math.Max(_minThreshold, _lufsMeter.MomentaryLoudness(window, _channels, _initData.frequency)));
+        }
         ApplyLoudness(_loudnessHistory.GetAverageLoudness());
     }
 

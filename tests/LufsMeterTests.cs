@@ -9,6 +9,8 @@ public class LufsMeterTests
     [Theory]
     [InlineData(10, 97)]
     [InlineData(3.27, 29)] // off the 0.1 s step: only blocks that end within the clip
+    [InlineData(0.7, 4)] // on the 0.1 s step: the last block ends with the clip
+    [InlineData(256.2, 2559)] // long: the last block's window still ends within the clip
     public void IntegratedLoudnessOfAToneIsItsLevel(double seconds, int expectedBlocks)
     {
         LoudnessData result = _meter.IntegratedLoudness(Signals.Tone(seconds, -23), 2, 48000);
@@ -42,6 +44,7 @@ public class LufsMeterTests
     [Theory]
     [InlineData(2, -23f)]
     [InlineData(1, -26f)] // one channel carries half the power
+    [InlineData(6, -17.4f)] // six channels: the last three weigh 1.41
     public void MomentaryLoudnessOfAToneBlock(int channels, float expected)
     {
         Assert.Equal(expected, _meter.MomentaryLoudness(Signals.Tone(0.4, -23, channels), channels, 48000), 0.1f);

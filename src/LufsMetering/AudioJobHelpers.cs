@@ -81,8 +81,8 @@ namespace LufsMetering
             // Window index covers timeGate seconds, starting at index * step gates. Example:
             // timeGate 0.4, step 0.25, rate 48000, index 2 gives start 9600 and end 28800. The
             // caller must keep end within inputData.
-            int start = (int) math.round(timeGate * (index * step) * rate);
-            int end = (int) math.round(timeGate * ((index * step) + 1) * rate);
+            int start = (int) math.round((double) timeGate * (index * step) * rate);
+            int end = (int) math.round((double) timeGate * ((index * step) + 1) * rate);
             float sum = 0;
 
             for (int i = start; i < end; i++) {

@@ -18,7 +18,7 @@ namespace LufsMetering
         private NativeArray<float>[] _outputDataNative;
 
         [DoesNotRequireDomainReloadInit]
-        private static readonly float[] _channelGains = { 1f, 1f, 1f, 1.41f, 1.41f };
+        private static readonly float[] _channelGains = { 1f, 1f, 1f, 1.41f, 1.41f, 1.41f, 1.41f, 1.41f };
         
         public LoudnessData AnalyzeClipLoudness([NotNull] AudioClip clip)
         {
@@ -39,10 +39,11 @@ namespace LufsMetering
             var absoluteThreshold = -70f; // gamma_a
             var rmsStepping = 0.1f;
             var rmsWindow = 0.25f;
-            // Blocks of 0.4 s advance by 0.1 s, and only blocks that end within the clip count.
-            // For 10 s at 48000 Hz: (10 - 0.4) / 0.1 + 1 = 97 blocks. Clips shorter than one block
-            // give zero or a negative count.
-            var numBlocks = Mathf.FloorToInt((((float)numFrames / rate - blockTime) / rmsStepping + 1));
+            // Blocks of 0.4 s advance by 0.1 s, and only blocks that end within the clip count,
+            // counted in frames so that a clip on the 0.1 s step keeps its last block.
+            // For 10 s at 48000 Hz: (480000 - 19200) / 4800 + 1 = 97 blocks. Clips shorter than one
+            // block give no blocks.
+            var numBlocks = System.Math.Max(0, (int) System.Math.Floor((numFrames - (double) (blockTime * rate)) / (rmsStepping * rate)) + 1);
             var jobHandles = new JobHandle[numChannels];
 
             var sampleInterleavedData = new NativeArray<float>(interleavedData, Allocator.TempJob);
@@ -117,7 +118,7 @@ namespace LufsMetering
 
                 for (var ch = 0; ch < numChannels; ch++)
                 {
-                    // The gains are indexed by channel, so more than five channels runs past the
+                    // The gains are indexed by channel, so more than eight channels runs past the
                     // end of _channelGains.
                     sum += _channelGains[ch] * rmsOfEachChannel[ch][i];
                 }
