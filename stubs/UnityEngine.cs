@@ -80,7 +80,6 @@ namespace UnityEngine
         public static float Tan(float f) => MathF.Tan(f);
         public static float Pow(float f, float p) => MathF.Pow(f, p);
         public static float Log10(float f) => MathF.Log10(f);
-        public static int FloorToInt(float f) => (int) Math.Floor(f);
     }
 }
 

@@ -122,7 +122,6 @@ namespace Unity.Mathematics
     public static class math
     {
         public static float pow(float x, float y) => MathF.Pow(x, y);
-        public static float round(float x) => MathF.Round(x);
         public static double round(double x) => Math.Round(x);
     }
 }
