@@ -122,7 +122,7 @@ namespace LufsMetering
     {
         [WriteOnly] public NativeArray<float> channelData;
         [ReadOnly] public NativeArray<float> interleavedData;
-        [ReadOnly] public int mumChannels;
+        [ReadOnly] public int numChannels;
         [ReadOnly] public int channel;
 
         public static SplitAudioJob Create(
@@ -134,7 +134,7 @@ namespace LufsMetering
             return new SplitAudioJob {
                 interleavedData = interleavedData,
                 channelData = channelData,
-                mumChannels = numChannels,
+                numChannels = numChannels,
                 channel = channel
             };
         }
@@ -143,7 +143,7 @@ namespace LufsMetering
         {
             // Example: with 2 channels, channel 1 and i = 3, this reads interleaved index 7;
             // channelData can hold at most interleaved length / channels samples.
-            channelData[i] = interleavedData[(i * mumChannels) + channel];
+            channelData[i] = interleavedData[(i * numChannels) + channel];
         }
     }
 
