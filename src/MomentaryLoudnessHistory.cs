@@ -1,5 +1,5 @@
 /// <summary>
-/// Stores loudness-related values as wel as computes average its average momentaryLoudness loudness within its memory togget at any time.
+/// Stores the last momentary loudness readings and computes their average at any time.
 /// </summary>
 public class MomentaryLoudnessHistory
 {
@@ -7,13 +7,13 @@ public class MomentaryLoudnessHistory
     /// Circular store of the last length readings; once it wraps, the oldest reading is
     /// overwritten.
     /// </summary>
-    private readonly float[] _rmsValues;
-    private int _nextRmsIndex;
+    private readonly float[] _loudnessValues;
+    private int _nextLoudnessIndex;
     private bool _historyFull;
 
     public MomentaryLoudnessHistory(int length)
     {
-        _rmsValues = new float[length];
+        _loudnessValues = new float[length];
     }
 
     public float GetAverageLoudness()
@@ -21,12 +21,12 @@ public class MomentaryLoudnessHistory
         float result = 0;
         // Before the first wrap, only the readings written so far count; with none, the result is
         // 0.
-        int until = _historyFull ? _rmsValues.Length : _nextRmsIndex;
+        int until = _historyFull ? _loudnessValues.Length : _nextLoudnessIndex;
 
         for (int i = 0; i < until; i++) {
             // Each term is divided before summing, so the result is the mean. Example: -16 and -12
             // give -14.
-            result += (_rmsValues[i] / until);
+            result += (_loudnessValues[i] / until);
         }
 
         return result;
@@ -34,13 +34,13 @@ public class MomentaryLoudnessHistory
 
     public void Add(float momentaryLoudness)
     {
-        _rmsValues[_nextRmsIndex] = momentaryLoudness;
+        _loudnessValues[_nextLoudnessIndex] = momentaryLoudness;
 
         // Advance to next index, wrap around if needed
-        _nextRmsIndex = (_nextRmsIndex + 1) % _rmsValues.Length;
+        _nextLoudnessIndex = (_nextLoudnessIndex + 1) % _loudnessValues.Length;
 
         // If the next index is 0 that means we have wrapped around and thus have had enough values to fill the buffer once.
-        if (_nextRmsIndex == 0) {
+        if (_nextLoudnessIndex == 0) {
             _historyFull = true;
         }
     }
