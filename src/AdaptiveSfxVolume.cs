@@ -81,7 +81,7 @@ public class AdaptiveSfxVolume : MonoBehaviour
     {
         if (_buffer == null) {
             _channels = channels;
-            _buffer = new MomentaryLoudnessBuffer(channels, _initData.frequency, 0.4f, kReadingsPerBuffer); // 400ms duration window, read 4 times per window
+            _buffer = new MomentaryLoudnessBuffer(channels, _initData.frequency, LufsMetering.LufsMeter.kBlockSize, kReadingsPerBuffer); // 400ms duration window, read 4 times per window
         }
 
         // data is interleaved, so the window holds all channels in sequence and each reading

@@ -34,7 +34,7 @@ namespace LufsMetering
             // Integer division drops any trailing partial frame when the length is not a multiple
             // of numChannels.
             var numFrames = interleavedData.Length / numChannels;
-            var blockTime = 0.4f;
+            var blockTime = kBlockSize;
             var relativeThreshold = -10f; // gamma_r
             var absoluteThreshold = -70f; // gamma_a
             var rmsStepping = 0.1f;
