@@ -181,8 +181,7 @@ namespace LufsMetering
             }
             // The per-block loudness curve is returned with a 0.1 s step, so entry i starts at i *
             // 0.1 s.
-            var result = new LoudnessData(-0.691f+ 10 * Mathf.Log10(integratedLoudness), loudness, rmsStepping);
-            return result;
+            return new LoudnessData(-0.691f+ 10 * Mathf.Log10(integratedLoudness), loudness, rmsStepping);
         }
 
         public float MomentaryLoudness([NotNull] float[] interleavedData, int numChannels, int rate)
@@ -243,7 +242,7 @@ namespace LufsMetering
                 // This replaces the value read from the job with the mean square of the whole
                 // filtered buffer, so the result covers the entire input rather than a single 0.4
                 // s block.
-                rmsOfEachChannel[i] = (float)sumOfSquares / length;
+                rmsOfEachChannel[i] = sumOfSquares / length;
 
                 _inputDataNative[i].Dispose();
                 _outputDataNative[i].Dispose();
